@@ -23,7 +23,7 @@ namespace VelneRia.ADGroupManagerTest
         public void AddResourceThrowsExceptionWithPrefixGroupTokenMode()
         {
             testDefinition =
-                new GroupDefinition(GroupDefinitionMode.PrefixGroupToken, "TestApp", "SomePath");
+                new GroupDefinition(GroupDefinitionMode.PrefixGroupTokenMode, "TestApp", "SomePath");
 
             testDefinition.AddResourceToGroupDefinition(projectNum, "louzer", "ProjLoser");
         }
@@ -33,7 +33,7 @@ namespace VelneRia.ADGroupManagerTest
         public void AddResourceThrowsExceptionWithPrefixGroupTokenSubGroupTokenMode()
         {
             testDefinition =
-                new GroupDefinition(GroupDefinitionMode.PrefixGroupToken_SubGroupToken, "TestApp", "SomePath");
+                new GroupDefinition(GroupDefinitionMode.PrefixGroupTokenSubGroupTokenMode, "TestApp", "SomePath");
 
             testDefinition.AddResourceToGroupDefinition(projectNum, "louzer");
         }
@@ -43,7 +43,7 @@ namespace VelneRia.ADGroupManagerTest
         public void AddResourceThrowsExceptionWithPrefixExtendedGroupMode()
         {
             testDefinition =
-                new GroupDefinition(GroupDefinitionMode.PrefixExtendedGroup, "TestApp", "SomePath");
+                new GroupDefinition(GroupDefinitionMode.PrefixExtendedGroupMode, "TestApp", "SomePath");
 
             testDefinition.AddResourceToGroupDefinition(projectNum, "louzer");
         }
@@ -52,14 +52,14 @@ namespace VelneRia.ADGroupManagerTest
         [ExpectedException(typeof(PolicyException))]
         public void AddResourcePGMThrowsExceptionWithInvalidUserId()
         {
-            testDefinition = new GroupDefinition(GroupDefinitionMode.PrefixGroupToken, "TestApp", "SomePath");
+            testDefinition = new GroupDefinition(GroupDefinitionMode.PrefixGroupTokenMode, "TestApp", "SomePath");
             testDefinition.AddResourceToGroupDefinition(projectNum, "CORPDOM-NT\\jsmith");
         }
         [Test]
         [ExpectedException(typeof(PolicyException))]
         public void AddResourceThrowsExceptionWithInvalidUserId()
         {
-            testDefinition = new GroupDefinition(GroupDefinitionMode.PrefixGroupToken, "TestApp", "SomePath");
+            testDefinition = new GroupDefinition(GroupDefinitionMode.PrefixGroupTokenMode, "TestApp", "SomePath");
             testDefinition.AddResourceToGroupDefinition(projectNum, @"CORPDOM-NT\jsmith", "role");
         }
 
@@ -67,7 +67,7 @@ namespace VelneRia.ADGroupManagerTest
         public void TestAddResourceViaPrefixGroupTokenMode()
         {
             testDefinition =
-                new GroupDefinition(GroupDefinitionMode.PrefixGroupToken, "TestApp", "SomePath");
+                new GroupDefinition(GroupDefinitionMode.PrefixGroupTokenMode, "TestApp", "SomePath");
 
             Assert.AreEqual(0, testDefinition.GroupsInDefinition, "Not initialized correctly");
 
@@ -101,7 +101,7 @@ namespace VelneRia.ADGroupManagerTest
         public void TestAddResourceViaPrefixGroupTokenSubGroupTokenMode()
         {
             testDefinition =
-                new GroupDefinition(GroupDefinitionMode.PrefixGroupToken_SubGroupToken, "TestApp", "SomePath");
+                new GroupDefinition(GroupDefinitionMode.PrefixGroupTokenSubGroupTokenMode, "TestApp", "SomePath");
 
             Assert.AreEqual(0, testDefinition.GroupsInDefinition, "Not initialized correctly");
 
@@ -151,7 +151,7 @@ namespace VelneRia.ADGroupManagerTest
         public void TestAddResourceViaPrefixExtendedGroupMode()
         {
             testDefinition =
-                new GroupDefinition(GroupDefinitionMode.PrefixExtendedGroup, "TestApp", "SomePath");
+                new GroupDefinition(GroupDefinitionMode.PrefixExtendedGroupMode, "TestApp", "SomePath");
 
             Assert.AreEqual(0, testDefinition.GroupsInDefinition, "Not initialized correctly");
 
@@ -197,7 +197,7 @@ namespace VelneRia.ADGroupManagerTest
         [Test]
         public void TestPathPrefix()
         {
-            testDefinition = new GroupDefinition(GroupDefinitionMode.PrefixGroupToken, "TestApp");
+            testDefinition = new GroupDefinition(GroupDefinitionMode.PrefixGroupTokenMode, "TestApp");
 
             Assert.AreEqual(@"DC=VelneRia,DC=com", testDefinition.Path.Remove(0, testDefinition.PrefixLength),
                 "AD path not initialized correctly");
@@ -210,7 +210,7 @@ namespace VelneRia.ADGroupManagerTest
             Assert.AreEqual(@"DC=VelneRia,DC=com", testDefinition.Path.Remove(0, testDefinition.PrefixLength),
                 "AD prefix not calculated correctly");
 
-            testDefinition = new GroupDefinition(GroupDefinitionMode.PrefixGroupToken, "TestApp", "Users", "LDAP://localhost:389/DC=fabrikam,DC=com");
+            testDefinition = new GroupDefinition(GroupDefinitionMode.PrefixGroupTokenMode, "TestApp", "Users", "LDAP://localhost:389/DC=fabrikam,DC=com");
             Assert.AreEqual(@"DC=fabrikam,DC=com", testDefinition.Path.Remove(0, testDefinition.PrefixLength),
                 "AD path not initialized correctly");
         }

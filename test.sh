@@ -1,0 +1,9 @@
+#!/usr/bin/env bash
+# Builds the library and its tests, then runs the tests under Mono with NUnit 2.6.
+set -euo pipefail
+cd "$(dirname "$0")"
+
+TESTPROJECT=002_ADGroupManagerTest/src/ADGroupManager/Test/ADGroupManagerTest
+
+dotnet build "$TESTPROJECT" -nologo
+nunit-console -nologo -noresult "$TESTPROJECT/bin/Debug/net48/ADGroupManagerTest.dll"
