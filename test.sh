@@ -1,9 +1,12 @@
 #!/usr/bin/env bash
-# Builds the library and its tests, then runs the tests under Mono with NUnit 2.6.
+# Builds the library and its tests, then runs the tests under Mono with NUnit 2.6,
+# against the Active Directory stand-in in stubs/ldap.
 set -euo pipefail
 cd "$(dirname "$0")"
 
 TESTPROJECT=002_ADGroupManagerTest/src/ADGroupManager/Test/ADGroupManagerTest
 
 dotnet build "$TESTPROJECT" -nologo
+bash stubs/ldap/start.sh
+trap 'bash stubs/ldap/stop.sh' EXIT
 nunit-console -nologo -noresult "$TESTPROJECT/bin/Debug/net48/ADGroupManagerTest.dll"

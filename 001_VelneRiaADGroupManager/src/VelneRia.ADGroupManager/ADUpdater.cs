@@ -84,6 +84,7 @@ namespace VelneRia.ADGroupManager
                             pathToChildGroup = directoryEntryChildGroup.Path.Remove(0, definition.PrefixLength);
 
                             directoryEntryGroup.Properties[MEMBERPROPERTY].Add(pathToChildGroup);
+                            directoryEntryGroup.CommitChanges();
                         }
                     }
                 }
@@ -148,13 +149,14 @@ namespace VelneRia.ADGroupManager
             DirectoryEntry de = CreateDirectoryEntry();
 
             DirectoryEntry container = de.Children.Find("cn=" + definition.ContainerName);
-            if (container.SchemaEntry.Name == CONTAINERSCHEMAOBJECT)
+            if (container.SchemaClassName == CONTAINERSCHEMAOBJECT)
             {
                 DirectoryEntry newGroup = container.Children.Add("cn=" + groupName, GROUPOBJECTCLASSTYPE);
+                newGroup.Properties["objectClass"].Add(GROUPOBJECTCLASSTYPE);
                 newGroup.Properties[USERIDPROPERTY].Add(groupName);
                 newGroup.Properties[DESCRIPTIONPROPERTY].Add("Created for Testing");
                 int groupType = (int)ADGroupType.DomainLocalGroup;
-                newGroup.Properties[GROUPTYPEPROPERTY].Value = groupType;
+                newGroup.Properties[GROUPTYPEPROPERTY].Value = groupType.ToString();
                 newGroup.CommitChanges();
 
                 return newGroup;
@@ -173,7 +175,7 @@ namespace VelneRia.ADGroupManager
             DirectoryEntry directoryEntry = CreateDirectoryEntry();
             DirectorySearcher searcher = new DirectorySearcher();
             searcher.SearchRoot = directoryEntry;
-            searcher.Filter = "(&(objectClass=" + objectClassType + ") (" + searchCriteria + "=" + EscapeFilterValue(filter) + "))";
+            searcher.Filter = "(&(objectClass=" + objectClassType + ")(" + searchCriteria + "=" + EscapeFilterValue(filter) + "))";
 
             SearchResult result = searcher.FindOne();
             if (result != null)
