@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Builds the library and its tests, then runs the tests under Mono with NUnit 2.6,
+# Builds the library, its tests and its example, then runs the tests under Mono with NUnit 2.6,
 # against the Active Directory stand-in in stubs/ldap.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -7,6 +7,7 @@ cd "$(dirname "$0")"
 TESTPROJECT=002_ADGroupManagerTest/src/ADGroupManager/Test/ADGroupManagerTest
 
 dotnet build "$TESTPROJECT" -nologo
+dotnet build example/SyncGroups -nologo
 bash stubs/ldap/start.sh
 trap 'bash stubs/ldap/stop.sh' EXIT
 nunit-console -nologo -noresult "$TESTPROJECT/bin/Debug/net48/ADGroupManagerTest.dll"
