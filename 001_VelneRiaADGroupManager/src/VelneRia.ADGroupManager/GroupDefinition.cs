@@ -29,8 +29,10 @@ namespace VelneRia.ADGroupManager
             {
                 if (string.IsNullOrEmpty(Path))
                     return -1;
+                else if (Path.IndexOf('=') < 0)
+                    return Path.Length;
                 else
-                    return Path.IndexOf("DC");
+                    return Path.LastIndexOf('/', Path.IndexOf('=')) + 1;
             }
         }
 

@@ -210,6 +210,14 @@ namespace VelneRia.ADGroupManagerTest
             Assert.AreEqual(@"DC=VelneRia,DC=com", testDefinition.Path.Remove(0, testDefinition.PrefixLength),
                 "AD prefix not calculated correctly");
 
+            testDefinition.Path = "LDAP://localhost:389/dc=fabrikam,dc=com";
+            Assert.AreEqual(@"dc=fabrikam,dc=com", testDefinition.Path.Remove(0, testDefinition.PrefixLength),
+                "Lowercase prefix not calculated correctly");
+
+            testDefinition.Path = "LDAP://O=fabrikam";
+            Assert.AreEqual(@"O=fabrikam", testDefinition.Path.Remove(0, testDefinition.PrefixLength),
+                "Prefix without domain components not calculated correctly");
+
             testDefinition = new GroupDefinition(GroupDefinitionMode.PrefixGroupTokenMode, "TestApp", "Users", "LDAP://localhost:389/DC=fabrikam,DC=com");
             Assert.AreEqual(@"DC=fabrikam,DC=com", testDefinition.Path.Remove(0, testDefinition.PrefixLength),
                 "AD path not initialized correctly");
