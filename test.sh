@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 
-TESTPROJECT=002_ADGroupManagerTest/src/ADGroupManager/Test/ADGroupManagerTest
+TESTPROJECT=test/VelneRia.ADGroupManagerTest
 
 dotnet build "$TESTPROJECT" -nologo
 dotnet build example/SyncGroups -nologo
