@@ -56,7 +56,6 @@ namespace VelneRia.ADGroupManager
             foreach (Group definitionGroup in definition.Groups)
             {
                 DirectoryEntry directoryEntryGroup;
-                Group childDefinitionGroup;
                 DirectoryEntry directoryEntryChildGroup;
                 string pathToChildGroup;
                 if (!DoesGroupExistInAD(definitionGroup.GroupName))
@@ -64,8 +63,7 @@ namespace VelneRia.ADGroupManager
                     directoryEntryGroup = CreateNewADGroup(definitionGroup.GroupName);
                     foreach (Group childGroup in definitionGroup.ChildGroups)
                     {
-                        childDefinitionGroup = childGroup;
-                        directoryEntryChildGroup = CreateNewADGroup(childDefinitionGroup.GroupName);
+                        directoryEntryChildGroup = CreateNewADGroup(childGroup.GroupName);
                         pathToChildGroup = directoryEntryChildGroup.Path.Remove(0, definition.PrefixLength);
 
                         directoryEntryGroup.Properties[MEMBERPROPERTY].Add(pathToChildGroup);
@@ -76,11 +74,10 @@ namespace VelneRia.ADGroupManager
                 {
                     foreach (Group childGroup in definitionGroup.ChildGroups)
                     {
-                        childDefinitionGroup = childGroup;
                         directoryEntryGroup = GetGroup(definitionGroup.GroupName);
-                        if (!DoesGroupExistInAD(childDefinitionGroup.GroupName))
+                        if (!DoesGroupExistInAD(childGroup.GroupName))
                         {
-                            directoryEntryChildGroup = CreateNewADGroup(childDefinitionGroup.GroupName);
+                            directoryEntryChildGroup = CreateNewADGroup(childGroup.GroupName);
                             pathToChildGroup = directoryEntryChildGroup.Path.Remove(0, definition.PrefixLength);
 
                             directoryEntryGroup.Properties[MEMBERPROPERTY].Add(pathToChildGroup);
