@@ -8,7 +8,7 @@ namespace VelneRia.ADGroupManager
     {
 
         private const string DEFAULTCONTAINERNAME = "Users";
-        private const string DEFAULTLDAPSERVER = "LDAP://DC=VelneRia,DC=com";
+        private const string DEFAULTLDAPPATH = "LDAP://DC=VelneRia,DC=com";
 
         private string groupPrefix;
         private GroupDefinitionMode mode;
@@ -53,17 +53,17 @@ namespace VelneRia.ADGroupManager
         {
             get 
             {
-                int childGroupsResourceCount = 0;
+                int resourceCount = 0;
                 foreach (Group group in groups)
                 {
-                    childGroupsResourceCount += group.Resources.Count;
+                    resourceCount += group.Resources.Count;
                     foreach (Group childGroup in group.ChildGroups)
                     {
-                        childGroupsResourceCount += childGroup.Resources.Count;
+                        resourceCount += childGroup.Resources.Count;
                     }
                 }
 
-                return childGroupsResourceCount; 
+                return resourceCount; 
             }
         }
         
@@ -71,7 +71,7 @@ namespace VelneRia.ADGroupManager
         {
             groups = new List<Group>();
             containerName = DEFAULTCONTAINERNAME;
-            path = DEFAULTLDAPSERVER;
+            path = DEFAULTLDAPPATH;
             mode = GroupDefinitionMode.None;
         }
 
@@ -194,12 +194,12 @@ namespace VelneRia.ADGroupManager
             return groups.FindAll(tmp => tmp.GroupName == groupName);
         }
 
-        private bool AddGroupToCollection(Group childGroup)
+        private bool AddGroupToCollection(Group group)
         {
             bool result = false;
-            if (!DoesGroupExistInCollection(childGroup, groups))
+            if (!DoesGroupExistInCollection(group, groups))
             {
-                groups.Add(childGroup);
+                groups.Add(group);
                 result = true;
             }
 
